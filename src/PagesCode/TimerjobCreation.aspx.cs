@@ -280,7 +280,7 @@ namespace TALDEVO.Timerjobs.PagesCode
                     if (int.TryParse(this.txtScheduleDailyMinute.Text, out beginMinute))
                         beginMinute = int.Parse(this.txtScheduleDailyMinute.Text);
                     else
-                        throw (new Exception("The hour in your timerjob schedule must be numeric"));
+                        throw (new Exception("The startMinute in your timerjob schedule must be numeric"));
 
                     dailySchedule.BeginHour = beginHour;
                     dailySchedule.BeginMinute = beginMinute;
