@@ -81,21 +81,15 @@ namespace Microsoft.SharePoint
         internal SPPropertyBag(StringDictionary stored)
         {
             this.stored = stored;
-            lock (stored)
-            {
-                foreach (DictionaryEntry entry in stored)
-                    Add((string)entry.Key, (string)entry.Value);
-            }
+            foreach (DictionaryEntry entry in stored)
+                Add((string)entry.Key, (string)entry.Value);
         }
 
         public void Update()
         {
-            lock (stored)
-            {
-                stored.Clear();
-                foreach (DictionaryEntry entry in this)
-                    stored.Add((string)entry.Key, (string)entry.Value);
-            }
+            stored.Clear();
+            foreach (DictionaryEntry entry in this)
+                stored.Add((string)entry.Key, (string)entry.Value);
         }
     }
 

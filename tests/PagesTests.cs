@@ -37,16 +37,18 @@ public sealed class Site : IDisposable
         {
             BaseAddress = new Uri("http://127.0.0.1:" + port + "/_admin/")
         };
-        for (int tries = 0; ; tries++)
+        for (int tries = 0; tries < 120; tries++)
         {
             try
             {
                 if (Client.GetAsync("TimerjobCreation.aspx").Result.StatusCode == HttpStatusCode.OK)
                     return;
             }
-            catch (AggregateException) when (tries < 120) { }
+            catch (AggregateException) { }
             Thread.Sleep(1000);
         }
+        Dispose();
+        throw new TimeoutException("The site did not start.");
     }
 
     public void Dispose()
