@@ -6,7 +6,7 @@ using System.Collections.Generic;
 
 namespace Microsoft.SharePoint.Administration
 {
-    public enum SPJobLockType { None, ContentDatabase, Job }
+    public enum SPJobLockType { Job }
 
     public class SPService { }
 

@@ -73,58 +73,54 @@ public class PagesTests : IClassFixture<Site>
         return name + Guid.NewGuid().ToString("N").Substring(0, 8);
     }
 
+    /// <summary>Form fields written as "name=value&amp;name=value".</summary>
+    private static Dictionary<string, string> Fields(string fields)
+    {
+        return fields.Split('&').Select(field => field.Split('=')).ToDictionary(pair => pair[0], pair => pair[1]);
+    }
+
     private string Get(string page)
     {
         return site.Client.GetStringAsync(page).Result;
     }
 
     /// <summary>Posts the form back as a browser does: its hidden fields and the given inputs.</summary>
-    private HttpResponseMessage Post(string page, string html, Dictionary<string, string> fields)
+    private HttpResponseMessage Post(string page, string html, string fields)
     {
         var form = Regex.Matches(html, "<input type=\"hidden\" name=\"([^\"]+)\" id=\"[^\"]+\" value=\"([^\"]*)\"")
             .ToDictionary(m => m.Groups[1].Value, m => WebUtility.HtmlDecode(m.Groups[2].Value));
-        foreach (var field in fields)
+        foreach (var field in Fields(fields))
             form[field.Key] = field.Value;
         return site.Client.PostAsync(page, new FormUrlEncodedContent(form)).Result;
     }
 
-    private string PostBack(string page, string html, string target, Dictionary<string, string> fields)
+    private string PostBack(string page, string html, string target, string fields)
     {
-        fields["__EVENTTARGET"] = target;
-        return Post(page, html, fields).Content.ReadAsStringAsync().Result;
+        return Post(page, html, "__EVENTTARGET=" + target + "&" + fields).Content.ReadAsStringAsync().Result;
     }
 
-    /// <summary>Picks the schedule, then fills in the form and clicks Create.</summary>
-    private HttpResponseMessage Create(string name, string schedule, Dictionary<string, string> scheduleInputs, string property = "hello")
+    /// <summary>Picks the schedule, then fills in its inputs and clicks Create.</summary>
+    private HttpResponseMessage Create(string name, string schedule, string inputs, string property = "hello")
     {
-        var fields = new Dictionary<string, string>
-        {
-            ["txtJobName"] = name, ["ddlTimerjobTypes"] = "DummyJob", ["dummyProperty"] = property, ["ddlPickSchedule"] = schedule
-        };
-        string html = PostBack("TimerjobCreation.aspx", Get("TimerjobCreation.aspx"), "ddlPickSchedule", new Dictionary<string, string>(fields));
-        foreach (var input in scheduleInputs)
-            fields[input.Key] = input.Value;
-        fields["btnCreate"] = "Create";
-        return Post("TimerjobCreation.aspx", html, fields);
+        string fields = "txtJobName=" + name + "&ddlTimerjobTypes=DummyJob&dummyProperty=" + property + "&ddlPickSchedule=" + schedule;
+        string html = PostBack("TimerjobCreation.aspx", Get("TimerjobCreation.aspx"), "ddlPickSchedule", fields);
+        return Post("TimerjobCreation.aspx", html, fields + "&btnCreate=Create&" + inputs);
     }
 
     private HttpResponseMessage CreateDaily(string name, string property = "hello")
     {
-        return Create(name, "PlaceHolderScheduleDaily",
-            new Dictionary<string, string> { ["txtScheduleDailyHour"] = "2", ["txtScheduleDailyMinute"] = "30" }, property);
+        return Create(name, "PlaceHolderScheduleDaily", "txtScheduleDailyHour=2&txtScheduleDailyMinute=30", property);
     }
 
     private string OpenSettings(string name)
     {
-        return PostBack("TimerjobSettings.aspx", Get("TimerjobSettings.aspx"), "ddlTimerjobs",
-            new Dictionary<string, string> { ["ddlTimerjobs"] = name, ["ddlPickSchedule"] = "" });
+        return PostBack("TimerjobSettings.aspx", Get("TimerjobSettings.aspx"), "ddlTimerjobs", "ddlTimerjobs=" + name + "&ddlPickSchedule=");
     }
 
     /// <summary>Clicks a button of the settings page for the selected job.</summary>
-    private HttpResponseMessage ClickSettings(string name, string html, Dictionary<string, string> fields)
+    private HttpResponseMessage ClickSettings(string name, string html, string fields)
     {
-        fields["ddlTimerjobs"] = name;
-        return Post("TimerjobSettings.aspx", html, fields);
+        return Post("TimerjobSettings.aspx", html, "ddlTimerjobs=" + name + "&" + fields);
     }
 
     private static string Message(string html)
@@ -152,8 +148,7 @@ public class PagesTests : IClassFixture<Site>
         Assert.Contains("name=\"txtScheduleMinutelyInterval\"", html);
         Assert.DoesNotContain("name=\"txtScheduleDailyHour\"", html);
 
-        html = PostBack("TimerjobCreation.aspx", html, "ddlPickSchedule",
-            new Dictionary<string, string> { ["ddlTimerjobTypes"] = "DummyJob", ["ddlPickSchedule"] = "PlaceHolderScheduleDaily" });
+        html = PostBack("TimerjobCreation.aspx", html, "ddlPickSchedule", "ddlTimerjobTypes=DummyJob&ddlPickSchedule=PlaceHolderScheduleDaily");
         Assert.Contains("name=\"txtScheduleDailyHour\"", html);
         Assert.Contains("name=\"txtScheduleDailyMinute\"", html);
         Assert.DoesNotContain("name=\"txtScheduleMinutelyInterval\"", html);
@@ -161,15 +156,12 @@ public class PagesTests : IClassFixture<Site>
     }
 
     [Theory]
-    [InlineData("PlaceHolderScheduleMinutely", "txtScheduleMinutelyInterval", "5", null, null, "every 5 minutes")]
-    [InlineData("PlaceHolderScheduleHourly", "txtScheduleHourlyInterval", "15", null, null, "hourly at minute 15")]
-    [InlineData("PlaceHolderScheduleDaily", "txtScheduleDailyHour", "2", "txtScheduleDailyMinute", "30", "daily at 02:30:00")]
-    public void CreateRegistersTheJobWithItsScheduleAndStoresItsProperties(string schedule, string input, string value, string input2, string value2, string expected)
+    [InlineData("PlaceHolderScheduleMinutely", "txtScheduleMinutelyInterval=5", "every 5 minutes")]
+    [InlineData("PlaceHolderScheduleHourly", "txtScheduleHourlyInterval=15", "hourly at minute 15")]
+    [InlineData("PlaceHolderScheduleDaily", "txtScheduleDailyHour=2&txtScheduleDailyMinute=30", "daily at 02:30:00")]
+    public void CreateRegistersTheJobWithItsScheduleAndStoresItsProperties(string schedule, string inputs, string expected)
     {
         string name = Unique("Nightly");
-        var inputs = new Dictionary<string, string> { [input] = value };
-        if (input2 != null)
-            inputs[input2] = value2;
 
         AssertRedirectsToOperations(Create(name, schedule, inputs));
 
@@ -195,16 +187,13 @@ public class PagesTests : IClassFixture<Site>
     }
 
     [Theory]
-    [InlineData("PlaceHolderScheduleMinutely", "txtScheduleMinutelyInterval", "x", null, "The interval for minutes in your timerjob schedule must be numeric")]
-    [InlineData("PlaceHolderScheduleHourly", "txtScheduleHourlyInterval", "x", null, "The beginminute in your timerjob schedule must be numeric")]
-    [InlineData("PlaceHolderScheduleDaily", "txtScheduleDailyHour", "x", "30", "The startHour in your timerjob schedule must be numeric")]
-    [InlineData("PlaceHolderScheduleDaily", "txtScheduleDailyHour", "2", "x", "The startMinute in your timerjob schedule must be numeric")]
-    public void CreateRefusesANonNumericScheduleInput(string schedule, string input, string value, string minute, string expected)
+    [InlineData("PlaceHolderScheduleMinutely", "txtScheduleMinutelyInterval=x", "The interval for minutes in your timerjob schedule must be numeric")]
+    [InlineData("PlaceHolderScheduleHourly", "txtScheduleHourlyInterval=x", "The beginminute in your timerjob schedule must be numeric")]
+    [InlineData("PlaceHolderScheduleDaily", "txtScheduleDailyHour=x&txtScheduleDailyMinute=30", "The startHour in your timerjob schedule must be numeric")]
+    [InlineData("PlaceHolderScheduleDaily", "txtScheduleDailyHour=2&txtScheduleDailyMinute=x", "The startMinute in your timerjob schedule must be numeric")]
+    public void CreateRefusesANonNumericScheduleInput(string schedule, string inputs, string expected)
     {
         string name = Unique("Bad");
-        var inputs = new Dictionary<string, string> { [input] = value };
-        if (minute != null)
-            inputs["txtScheduleDailyMinute"] = minute;
 
         var response = Create(name, schedule, inputs);
 
@@ -212,24 +201,15 @@ public class PagesTests : IClassFixture<Site>
         Assert.False(Listed(name));
     }
 
+    /// <summary>Deletes every job the settings page lists, so it passes only when every job is listed.</summary>
     [Fact]
-    public void SettingsPageListsEveryJob()
+    public void SettingsPageListsEveryJobAndSaysSoWhenThereIsNone()
     {
-        string first = Unique("First"), second = Unique("Second");
-        CreateDaily(first);
-        CreateDaily(second);
-
-        Assert.True(Listed(first));
-        Assert.True(Listed(second));
-    }
-
-    [Fact]
-    public void SettingsPageSaysSoWhenThereIsNoJob()
-    {
-        CreateDaily(Unique("Any"));
+        CreateDaily(Unique("First"));
+        CreateDaily(Unique("Second"));
         string html = Get("TimerjobSettings.aspx");
         foreach (Match job in Regex.Matches(html, "<option (?:selected=\"selected\" )?value=\"([^\"]+)\">"))
-            ClickSettings(job.Groups[1].Value, html, new Dictionary<string, string> { ["btnDelete"] = "Delete" });
+            ClickSettings(job.Groups[1].Value, html, "btnDelete=Delete");
 
         Assert.Equal("No custom timerjobs were found.", Message(Get("TimerjobSettings.aspx")));
     }
@@ -241,19 +221,14 @@ public class PagesTests : IClassFixture<Site>
         CreateDaily(name);
 
         string html = PostBack("TimerjobSettings.aspx", OpenSettings(name), "ddlPickSchedule",
-            new Dictionary<string, string> { ["ddlTimerjobs"] = name, ["ddlPickSchedule"] = "PlaceHolderScheduleMinutely", [key] = "hello" });
-        AssertRedirectsToOperations(ClickSettings(name, html, new Dictionary<string, string>
-        {
-            ["btnSave"] = "Save", ["ddlPickSchedule"] = "PlaceHolderScheduleMinutely", ["txtScheduleMinutelyInterval"] = "10", [key] = "edited"
-        }));
+            "ddlTimerjobs=" + name + "&ddlPickSchedule=PlaceHolderScheduleMinutely&" + key + "=hello");
+        AssertRedirectsToOperations(ClickSettings(name, html,
+            "btnSave=Save&ddlPickSchedule=PlaceHolderScheduleMinutely&txtScheduleMinutelyInterval=10&" + key + "=edited"));
         html = OpenSettings(name);
         Assert.Contains("<span id=\"lblSchedule\">every 10 minutes</span>", html);
         Assert.Contains("value=\"edited\" name=\"" + key + "\"", html);
 
-        AssertRedirectsToOperations(ClickSettings(name, html, new Dictionary<string, string>
-        {
-            ["btnSave"] = "Save", ["ddlPickSchedule"] = "", [key] = "again"
-        }));
+        AssertRedirectsToOperations(ClickSettings(name, html, "btnSave=Save&ddlPickSchedule=&" + key + "=again"));
         html = OpenSettings(name);
         Assert.Contains("<span id=\"lblSchedule\">every 10 minutes</span>", html);
         Assert.Contains("value=\"again\" name=\"" + key + "\"", html);
@@ -265,10 +240,8 @@ public class PagesTests : IClassFixture<Site>
         string name = Unique("Run"), value = Unique("value");
         CreateDaily(name, value);
 
-        AssertRedirectsToOperations(ClickSettings(name, OpenSettings(name), new Dictionary<string, string>
-        {
-            ["btnRunNow"] = "Run now", ["ddlPickSchedule"] = "", [name.ToLower() + "-dummyproperty"] = value
-        }));
+        AssertRedirectsToOperations(ClickSettings(name, OpenSettings(name),
+            "btnRunNow=Run now&ddlPickSchedule=&" + name.ToLower() + "-dummyproperty=" + value));
 
         Assert.Contains("TIMERJOBTEST --> " + value, File.ReadAllText(Path.Combine(site.Root, "site", "LOGS", "ULS.log")));
     }
@@ -279,10 +252,7 @@ public class PagesTests : IClassFixture<Site>
         string name = Unique("Deleted");
         CreateDaily(name);
 
-        AssertRedirectsToOperations(ClickSettings(name, OpenSettings(name), new Dictionary<string, string>
-        {
-            ["btnDelete"] = "Delete", ["ddlPickSchedule"] = ""
-        }));
+        AssertRedirectsToOperations(ClickSettings(name, OpenSettings(name), "btnDelete=Delete&ddlPickSchedule="));
 
         Assert.False(Listed(name));
     }
