@@ -66,10 +66,7 @@ namespace TALDEVO.Timerjobs.Utilitys
             Assembly asm = Assembly.GetExecutingAssembly();
 
             //Declare the list to hold the classNames
-            List<string> theList = new List<string>();
-
-            //Declare the list that is returned
-            List<string> notHiddenProperties = new List<string>();
+            List<string> classNames = new List<string>();
 
             //Collect the SPJobDefinition subclasses in the namespace
             foreach (var aType in asm.GetTypes())
@@ -78,14 +75,10 @@ namespace TALDEVO.Timerjobs.Utilitys
                 // another job class is not listed. Simple names are returned, which callers prefix
                 // with the namespace again.
                 if (aType.Namespace == nameSpace && aType.BaseType == typeof(SPJobDefinition))
-                    theList.Add(aType.Name);
+                    classNames.Add(aType.Name);
             }
 
-            //Copy the class names to the result list
-            foreach (var aField in theList)
-                notHiddenProperties.Add(aField);
-
-            return notHiddenProperties;
+            return classNames;
         }
 
         /// <summary>
