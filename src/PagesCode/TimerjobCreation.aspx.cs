@@ -76,7 +76,7 @@ namespace TALDEVO.Timerjobs.PagesCode
             }
             catch (Exception ex)
             {
-                this.ErrorMessageLiteral.Text = ex.Message.ToString();
+                this.ErrorMessageLiteral.Text = ex.Message;
             }
         }
         #endregion
@@ -173,7 +173,7 @@ namespace TALDEVO.Timerjobs.PagesCode
             }
             catch (Exception ex)
             {
-                this.ErrorMessageLiteral.Text = ex.Message.ToString();
+                this.ErrorMessageLiteral.Text = ex.Message;
             }
         }
 

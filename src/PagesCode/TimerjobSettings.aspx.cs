@@ -80,7 +80,7 @@ namespace TALDEVO.Timerjobs.PagesCode
             }
             catch (Exception ex)
             {
-                this.ErrorMessageLiteral.Text = ex.Message.ToString();
+                this.ErrorMessageLiteral.Text = ex.Message;
             }
         }
 
@@ -229,7 +229,7 @@ namespace TALDEVO.Timerjobs.PagesCode
         {
             // The first job whose Title equals the drop-down text is used; when no job matches,
             // null is returned.
-            var selectedJob = from jd in SPContext.Current.Web.Site.WebApplication.JobDefinitions.Cast<SPJobDefinition>()
+            var selectedJob = from jd in SPContext.Current.Web.Site.WebApplication.JobDefinitions
                               where jd.Title == this.ddlTimerjobs.Text
                               select jd;
 
