@@ -24,13 +24,13 @@ namespace Microsoft.SharePoint.Administration
 
     public class SPAdministrationWebApplication : SPWebApplication
     {
-        internal const string SiteName = "Central Administration";
+        internal const string SiteUrl = "/";
 
         private static readonly SPAdministrationWebApplication local = new SPAdministrationWebApplication();
 
         private SPAdministrationWebApplication()
         {
-            Sites.Add(SiteName, new SPSite(this));
+            Sites.Add(SiteUrl, new SPSite(this));
         }
 
         public static SPAdministrationWebApplication Local { get { return local; } }

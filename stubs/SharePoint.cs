@@ -18,7 +18,7 @@ namespace Microsoft.SharePoint
 
         public SPWeb Web
         {
-            get { return SPAdministrationWebApplication.Local.Sites[SPAdministrationWebApplication.SiteName].RootWeb; }
+            get { return SPAdministrationWebApplication.Local.Sites[SPAdministrationWebApplication.SiteUrl].RootWeb; }
         }
     }
 
@@ -26,12 +26,12 @@ namespace Microsoft.SharePoint
     {
         private readonly Dictionary<string, SPSite> sites = new Dictionary<string, SPSite>();
 
-        internal void Add(string name, SPSite site)
+        internal void Add(string url, SPSite site)
         {
-            sites.Add(name, site);
+            sites.Add(url, site);
         }
 
-        public SPSite this[string name] { get { return sites[name]; } }
+        public SPSite this[string url] { get { return sites[url]; } }
     }
 
     public class SPSite : IDisposable

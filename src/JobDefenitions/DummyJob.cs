@@ -61,7 +61,7 @@ namespace TALDEVO.Timerjobs.JobDefenitions
                 elevatedCode = delegate
                 {
                     //Get the central admin site collection
-                    using (SPSite elevatedSite = SPAdministrationWebApplication.Local.Sites["Central Administration"])
+                    using (SPSite elevatedSite = SPAdministrationWebApplication.Local.Sites["/"])
                     {
                         //Get the central admin web
                         using (SPWeb rootWeb = elevatedSite.RootWeb)

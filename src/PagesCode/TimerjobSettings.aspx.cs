@@ -140,9 +140,9 @@ namespace TALDEVO.Timerjobs.PagesCode
                 this.ErrorMessageLiteral.Text = "No timerjob was selected.";
                 return;
             }
-            // Execute is called on this request inside the page, not handed to the timer service,
-            // and the selected job's Id is passed as the target instance.
-            jd.Execute(jd.Id);
+            // Execute is called on this request inside the page, not handed to the timer service;
+            // a job that locks per job, as DummyJob does, has no target instance.
+            jd.Execute(Guid.Empty);
 
             this.RedirectToOperations();
         }
@@ -160,9 +160,8 @@ namespace TALDEVO.Timerjobs.PagesCode
             if (jd != null)
             {
                 this.SaveSchedule(jd);
-                // The job's Name is passed here, while display and delete use the drop-down Title;
-                // keys only match when the two are the same.
-                this.SaveProperties(jd.Name);
+                // The property keys start with the job's Title, as in display and delete.
+                this.SaveProperties(jd.Title);
                 this.RedirectToOperations();
             }
             else
